@@ -100,7 +100,7 @@ namespace PicLocker
                             albumListBoxItem.Height = 96;
 
                             albumStackPanel = new StackPanel();
-                            albumStackPanel.Orientation = Orientation.Horizontal;
+                            albumStackPanel.Orientation = System.Windows.Controls.Orientation.Horizontal;
                             albumStackPanel.HorizontalAlignment = HorizontalAlignment.Left;
                             albumStackPanel.VerticalAlignment = VerticalAlignment.Center;
                             albumStackPanel.Margin = new Thickness(5);
