@@ -84,9 +84,12 @@ namespace PicLocker
 
                 CryptoStream decryption_stream = new CryptoStream(memory_stream_encrypted_data, aes_decription.CreateDecryptor(), CryptoStreamMode.Read);
 
-                if (decryption_stream.Read(temporary_clear_data, 0, temporary_clear_data.Length) > 0)
+                int read = 0, count;
+                while ((count = decryption_stream.Read(temporary_clear_data, read, temporary_clear_data.Length - read)) > 0)
+                    read += count;
+                if (read > 0)
                 {
-                    clearData = new byte[temporary_clear_data.Length];
+                    clearData = new byte[read];
 
                     Buffer.BlockCopy(temporary_clear_data, 0, clearData, 0, clearData.Length);
 
