@@ -16,6 +16,12 @@ for (int i = 0; i + 1 < args.Length; i += 2)
         share = args[i + 1];
 }
 
+if (share != null && !File.Exists(share))
+{
+    Console.WriteLine("no such file: " + share);
+    return 1;
+}
+
 TextReader input = Console.In;
 PhoneRuntime.Output = Console.WriteLine;
 PhoneRuntime.MessageBoxAnswer = (caption, text, button) =>

@@ -12,17 +12,12 @@ namespace System.Windows.Navigation
 {
     public class NavigationEventArgs : EventArgs
     {
-        internal NavigationEventArgs(Uri uri, object content) { Uri = uri; Content = content; }
-        public Uri Uri { get; private set; }
-        public object Content { get; private set; }
     }
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        internal NavigationFailedEventArgs(Uri uri, Exception error) { Uri = uri; Exception = error; }
-        public Uri Uri { get; private set; }
+        internal NavigationFailedEventArgs(Exception error) { Exception = error; }
         public Exception Exception { get; private set; }
-        public bool Handled { get; set; }
     }
 
     public sealed class NavigationService
@@ -108,7 +103,7 @@ namespace Microsoft.Phone.Controls
                 }
                 catch (Exception error)
                 {
-                    NavigationFailed?.Invoke(this, new NavigationFailedEventArgs(source, error));
+                    NavigationFailed?.Invoke(this, new NavigationFailedEventArgs(error));
                     return;
                 }
                 if (old != null)
@@ -118,7 +113,7 @@ namespace Microsoft.Phone.Controls
                 old.RaiseUnloaded();
             Content = page;
             CurrentSource = source;
-            Navigated?.Invoke(this, new NavigationEventArgs(source, page));
+            Navigated?.Invoke(this, new NavigationEventArgs());
             page.RaiseLoaded();
         }
     }
@@ -154,7 +149,7 @@ namespace Microsoft.Phone.Controls
 
     public enum PageOrientation
     {
-        None = 0, Portrait = 1, Landscape = 2, PortraitUp = 5, PortraitDown = 9, LandscapeLeft = 18, LandscapeRight = 34
+        Portrait = 1, Landscape = 2, PortraitUp = 5, LandscapeLeft = 18, LandscapeRight = 34
     }
 
     public enum SupportedPageOrientation { Portrait = 1, Landscape = 2, PortraitOrLandscape = 3 }

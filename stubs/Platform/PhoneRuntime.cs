@@ -187,11 +187,7 @@ namespace PhoneStandIn
             var item = shown.OfType<ApplicationBarMenuItem>().FirstOrDefault(i => i.Text == text);
             if (item == null)
                 throw new ArgumentException("no bar item " + text);
-            Run(() =>
-            {
-                if (item.IsEnabled)
-                    item.RaiseClick();
-            });
+            Run(() => item.RaiseClick());
         }
 
         // The Back key: the page's BackKeyPress first; unless it cancelled or navigated, the frame

@@ -48,9 +48,7 @@ namespace Microsoft.Phone.Shell
 
     public class ApplicationBarMenuItem
     {
-        public ApplicationBarMenuItem() { IsEnabled = true; }
         public string Text { get; set; }
-        public bool IsEnabled { get; set; }
         public event EventHandler Click;
 
         internal void RaiseClick() { Click?.Invoke(this, EventArgs.Empty); }
@@ -151,7 +149,7 @@ namespace Microsoft.Xna.Framework.Media
     public sealed class Picture
     {
         internal Picture(string name) { Name = name; }
-        public string Name { get; private set; }
+        internal readonly string Name;
 
         public Stream GetImage()
         {

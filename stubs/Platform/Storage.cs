@@ -9,7 +9,7 @@ using PhoneStandIn;
 
 namespace System.IO.IsolatedStorage
 {
-    public class IsolatedStorageFile : IDisposable
+    public class IsolatedStorageFile
     {
         public static IsolatedStorageFile GetUserStoreForApplication()
         {
@@ -68,10 +68,6 @@ namespace System.IO.IsolatedStorage
             if (!Directory.Exists(folder))
                 return new string[0];
             return list(folder, Path.GetFileName(full)).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray();
-        }
-
-        public void Dispose()
-        {
         }
     }
 
