@@ -250,8 +250,9 @@ namespace PhoneStandIn
         {
             if (Closed)
                 return "closed";
+            List<Entry> page = Entries(false);
             var lines = new List<string> { "== " + frame.CurrentSource.OriginalString.Split('?')[0] + " ==" };
-            lines.AddRange(Entries(false).Select(e => e.Line));
+            lines.AddRange(page.Select(e => e.Line));
             IApplicationBar bar = Page.ApplicationBar;
             if (bar != null && bar.IsVisible)
             {
@@ -263,7 +264,7 @@ namespace PhoneStandIn
             if (popups.Count > 0)
             {
                 lines.Add("popup:");
-                lines.AddRange(Entries(true).Skip(Entries(false).Count).Select(e => "  " + e.Line));
+                lines.AddRange(Entries(true).Skip(page.Count).Select(e => "  " + e.Line));
             }
             return string.Join(Environment.NewLine, lines);
         }

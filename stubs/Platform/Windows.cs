@@ -206,10 +206,5 @@ namespace System.Windows.Threading
         {
             PhoneRuntime.Ui.Post(_ => d.DynamicInvoke(args), null);
         }
-
-        public void BeginInvoke(Action a)
-        {
-            PhoneRuntime.Ui.Post(_ => a(), null);
-        }
     }
 }
