@@ -113,6 +113,10 @@ namespace Tests
             Assert.StartsWith("== /MyAlbums.xaml ==", Screen);
             Assert.DoesNotContain("item ", Screen);
             Assert.False(Directory.Exists(folder));
+            PhoneRuntime.Back();
+            Assert.Equal("closed", Screen);
+            Start();
+            Assert.DoesNotContain("item ", Screen);
         }
 
         [Fact]

@@ -191,7 +191,7 @@ namespace PhoneStandIn
         }
 
         // The Back key: the page's BackKeyPress first; unless it cancelled or navigated, the frame
-        // goes back, or the app closes.
+        // goes back, or the app closes and its settings are saved.
         public static void Back()
         {
             Run(() =>
@@ -206,6 +206,7 @@ namespace PhoneStandIn
                 {
                     foreach (PhoneApplicationService service in application.ApplicationLifetimeObjects.OfType<PhoneApplicationService>())
                         service.RaiseClosing();
+                    System.IO.IsolatedStorage.IsolatedStorageSettings.SaveOnClose();
                     Closed = true;
                 }
             });

@@ -100,6 +100,13 @@ namespace System.IO.IsolatedStorage
             applicationSettings = null;
         }
 
+        // The app's close saves the settings it opened, as the phone does.
+        internal static void SaveOnClose()
+        {
+            if (applicationSettings != null)
+                applicationSettings.Save();
+        }
+
         private static string FilePath { get { return Path.Combine(PhoneRuntime.StoreFolder, "__ApplicationSettings"); } }
 
         public object this[string key]
