@@ -155,13 +155,14 @@ namespace PicLocker
                         this.LayoutRoot.Visibility = Visibility.Visible;
                         // Clearing the strip first keeps a reload from appending duplicate images.
                         this.AlbumImagesStackPanel.Children.Clear();
-                        // The counter advances only when an image decodes, so Tags stay
-                        // consecutive even when some files are skipped.
+                        // A file that fails keeps an empty slot of the same width, so strip
+                        // positions and Tags stay the same as the file list indices.
                         int counter = 0;
                         // Each list entry is opened exactly as stored, as a path relative to the
                         // store root.
                         foreach (string herbert in AppSettings.CurrentlyUnlockedAlbumImageFileList)
                         {
+                            IsolatedStorageFileStream fs = null;
                             try
                             {
                                 //-----------------------------------------------------------
@@ -170,9 +171,9 @@ namespace PicLocker
                                 // possible corruption in encrypted file)
                                 //-----------------------------------------------------------
                                 Image albumImage = new Image();
-                                // The stream is closed only on success; if decoding throws, Close
-                                // is skipped.
-                                IsolatedStorageFileStream fs = AppSettings.PiclockerIsolatedStorageFile.OpenFile(
+                                // The stream is closed on success, and by the catch if decoding
+                                // throws.
+                                fs = AppSettings.PiclockerIsolatedStorageFile.OpenFile(
                                                 herbert, FileMode.Open, FileAccess.Read);
                                 // Every entry is decoded as JPEG, whatever its extension.
                                 WriteableBitmap bmp = PictureDecoder.DecodeJpeg(fs);
@@ -207,6 +208,10 @@ namespace PicLocker
                             }
                             catch (Exception ex)
                             {
+                                if (fs != null) fs.Close();
+                                this.AlbumImagesStackPanel.Children.Add(new Image() { MaxWidth = this.ImageWidth,
+                                                MinWidth = this.ImageWidth, Margin = new Thickness(ImageMargin) });
+                                counter = counter + 1;
                             }
                         }
                     }
@@ -333,8 +338,7 @@ namespace PicLocker
         /// </summary>
         private void PhoneApplicationPage_BackKeyPress(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            // The back press is not cancelled, so the system's own back navigation may also
-            // proceed after the explicit navigation below.
+            // The back press is cancelled, so only the navigation below takes place.
             try
             {
                 // Clean up the album current contents array:-
@@ -358,6 +362,7 @@ namespace PicLocker
                     // is the first in the journal.
                     NavigationService.Navigate(new Uri("/AlbumView.xaml", UriKind.Relative));
                 }
+                e.Cancel = true;
             }
             catch (Exception ex)
             {
@@ -561,6 +566,7 @@ namespace PicLocker
 
                         // Remove the delete image from the image list:-
                         this.AlbumImagesStackPanel.Children.RemoveAt(currentlyViewedImageIndex);
+                        AppSettings.CurrentlyUnlockedAlbumImageFileList.RemoveAt(currentlyViewedImageIndex);
 
 
                         // If there are no more images then return to the 'AlbumView.xaml' page:-

@@ -38,6 +38,10 @@ namespace PicLocker
         private bool ZoomedInMode = false;
 
         private BackgroundWorker ImageDecryptBackgroundWorker;
+        /// <summary>
+        /// Lets one decrypt worker run at a time, so two never write the same file.
+        /// </summary>
+        private static readonly object ImageDecryptLock = new object();
         private Popup PopupExportDialog;
 
         public AlbumImageView2()
@@ -107,7 +111,7 @@ namespace PicLocker
                             ImageDecryptBackgroundWorker = new BackgroundWorker();
                             ImageDecryptBackgroundWorker.DoWork += new DoWorkEventHandler(ImageDecryptBackgroundWorker_DoWork);
                             ImageDecryptBackgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(ImageDecryptBackgroundWorker_RunWorkerCompleted);
-                            ImageDecryptBackgroundWorker.RunWorkerAsync();
+                            ImageDecryptBackgroundWorker.RunWorkerAsync(AppSettings.CurrentlyUnlockedAlbumImageFileList[AppSettings.CurrentViewedImageIndex]);
                         }
                         catch (Exception error)
                         { }
@@ -165,17 +169,21 @@ namespace PicLocker
         }
 
         /// <summary>
-        /// Reads the shared index on the worker thread; a flick before it finishes can change which
-        /// file is decrypted.
+        /// Decrypts the file named when the worker started, and hands that name on as its result,
+        /// so a flick before it finishes does not change which file is decrypted.
         /// </summary>
         private void ImageDecryptBackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
+            string fileName = (string)e.Argument;
+            e.Result = fileName;
+            IsolatedStorageFileStream filestream = null;
+            lock (ImageDecryptLock)
             try
             {
-                if (AppSettings.PiclockerIsolatedStorageFile.FileExists(@"\unlocked\resized\" + AppSettings.CurrentlyUnlockedAlbumImageFileList[AppSettings.CurrentViewedImageIndex]) == false)
+                if (AppSettings.PiclockerIsolatedStorageFile.FileExists(@"\unlocked\resized\" + fileName) == false)
                 {
-                    Byte[] buffer = AppSettings.DecryptAlbumImage(@"\" + AppSettings.CurrentlyUnlockedAlbum.Id + @"\resized\" + AppSettings.CurrentlyUnlockedAlbumImageFileList[AppSettings.CurrentViewedImageIndex]);
-                    IsolatedStorageFileStream filestream = AppSettings.PiclockerIsolatedStorageFile.CreateFile(@"\unlocked\resized\" + AppSettings.CurrentlyUnlockedAlbumImageFileList[AppSettings.CurrentViewedImageIndex]);
+                    Byte[] buffer = AppSettings.DecryptAlbumImage(@"\" + AppSettings.CurrentlyUnlockedAlbum.Id + @"\resized\" + fileName);
+                    filestream = AppSettings.PiclockerIsolatedStorageFile.CreateFile(@"\unlocked\resized\" + fileName);
                     filestream.Write(buffer, 0, buffer.Length);
                     buffer = null;
                     filestream.Close();
@@ -183,21 +191,25 @@ namespace PicLocker
                 }
             }
             catch (Exception error)
-            { }
+            {
+                if (filestream != null) filestream.Close();
+            }
         }
 
         /// <summary>
-        /// Runs on the UI thread. If decryption failed and no file exists, the Image is still added
-        /// without a source.
+        /// Runs on the UI thread. A worker for an image no longer shown is passed over. If
+        /// decryption failed and no file exists, the Image is still added without a source.
         /// </summary>
         private void ImageDecryptBackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            IsolatedStorageFileStream filestream = null;
             try
             {
+                if ((string)e.Result != AppSettings.CurrentlyUnlockedAlbumImageFileList[AppSettings.CurrentViewedImageIndex]) return;
                 Image AlbumImage = new Image();
                 if (AppSettings.PiclockerIsolatedStorageFile.FileExists(@"\unlocked\resized\" + AppSettings.CurrentlyUnlockedAlbumImageFileList[AppSettings.CurrentViewedImageIndex]) == true)
                 {
-                    IsolatedStorageFileStream filestream = AppSettings.PiclockerIsolatedStorageFile.OpenFile(@"\unlocked\resized\" + AppSettings.CurrentlyUnlockedAlbumImageFileList[AppSettings.CurrentViewedImageIndex], FileMode.Open, FileAccess.Read);
+                    filestream = AppSettings.PiclockerIsolatedStorageFile.OpenFile(@"\unlocked\resized\" + AppSettings.CurrentlyUnlockedAlbumImageFileList[AppSettings.CurrentViewedImageIndex], FileMode.Open, FileAccess.Read);
                     WriteableBitmap jpeg = PictureDecoder.DecodeJpeg(filestream);
                     AlbumImage.Source = jpeg;
                     filestream.Close();
@@ -246,7 +258,10 @@ namespace PicLocker
                 DismissWaitDialog();
             }
             catch (Exception error)
-            { }
+            {
+                if (filestream != null) filestream.Close();
+                DismissWaitDialog();
+            }
         }
 
         /// <summary>
@@ -401,6 +416,8 @@ namespace PicLocker
                 {
                     this.NavigationService.Navigate(new Uri("/AlbumView.xaml", UriKind.Relative));
                 }
+                // This page navigates itself, so the phone's own back is cancelled.
+                e.Cancel = true;
             }
             catch(Exception error)
             {}
@@ -453,13 +470,12 @@ namespace PicLocker
                             {
                                 this.NavigationService.Navigate(new Uri("/AlbumView.xaml", UriKind.Relative));
                             }
+                            return;
                         }
                         else if (AppSettings.CurrentViewedImageIndex >= AppSettings.CurrentlyUnlockedAlbumImageFileList.Count)
                         {
                             AppSettings.CurrentViewedImageIndex = AppSettings.CurrentlyUnlockedAlbumImageFileList.Count - 1;
                         }
-                        // Also reached after navigating away from an emptied album; LoadAlbumImage
-                        // then sees index -1 and navigates again.
                         LoadAlbumImage();
                     }
                 }

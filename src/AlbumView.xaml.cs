@@ -95,8 +95,7 @@ namespace PicLocker
         /// </summary>
         private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
         {
-            // Every failure here is swallowed, so an exception before DismissWaitDialog leaves the
-            // wait dialog showing and the application bar hidden.
+            // Every failure here is swallowed; the wait dialog is still removed.
             try
             {
                 //-------------------------------------------------------------------
@@ -173,6 +172,7 @@ namespace PicLocker
             }
             catch (Exception ex)
             {
+                DismissWaitDialog();
             }
         }
 
@@ -291,6 +291,7 @@ namespace PicLocker
                                         // A file that fails to open or decode is skipped by
                                         // itself. It is added neither to the list nor to the grid,
                                         // so the indexes of the remaining images stay consecutive.
+                                        IsolatedStorageFileStream fs = null;
                                         try
                                         {
                                             //-----------------------------------------------------------
@@ -299,9 +300,9 @@ namespace PicLocker
                                             // possible corruption in encrypted file)
                                             //-----------------------------------------------------------
                                             Image albumImage = new Image();
-                                            // The stream is closed only on success; if decoding
-                                            // throws, the catch is entered before Close runs.
-                                            IsolatedStorageFileStream fs = AppSettings.PiclockerIsolatedStorageFile.OpenFile(
+                                            // The stream is closed on success, and by the catch
+                                            // if decoding throws.
+                                            fs = AppSettings.PiclockerIsolatedStorageFile.OpenFile(
                                                 @"\unlocked\thumbnails\" + herbert, FileMode.Open, FileAccess.Read);
                                             // The decode happens before the list Add, so a failed
                                             // decode never leaves a list entry without a
@@ -348,6 +349,7 @@ namespace PicLocker
                                         }
                                         catch (Exception ex)
                                         {
+                                            if (fs != null) fs.Close();
                                         }
                                     }
                                 }
@@ -460,8 +462,7 @@ namespace PicLocker
         /// </summary>
         private void PhoneApplicationPage_BackKeyPress(object sender, CancelEventArgs e)
         {
-            // The back press is not cancelled, so the system's own back navigation may also
-            // proceed after the explicit navigation below.
+            // The back press is cancelled, so only the navigation below takes place.
             try
             {
                 // Ensures that the 'MyAlbums.xaml' page knows that it is returning:-
@@ -487,6 +488,7 @@ namespace PicLocker
                     // is the first in the journal.
                     NavigationService.Navigate(new Uri("/MyAlbums.xaml", UriKind.Relative));
                 }
+                e.Cancel = true;
             }
             catch (Exception ex)
             {
@@ -557,8 +559,7 @@ namespace PicLocker
         /// </summary>
         void photoChooserTask_Completed(object sender, PhotoResult e)
         {
-            // If AddImageToCurrentlyUnlockedAlbum throws, the dismiss is skipped and the wait
-            // dialog stays visible.
+            // The wait dialog is removed even if adding the image throws.
             try
             {
                 // If choice was made then accept it:-
@@ -592,6 +593,7 @@ namespace PicLocker
             }
             catch (Exception ex)
             {
+                DismissWaitDialog();
             }
         }
 
@@ -655,8 +657,7 @@ namespace PicLocker
         /// </summary>
         void cameraCaptureTask_Completed(object sender, PhotoResult e)
         {
-            // If adding the image throws, the dismiss is skipped and the wait dialog stays
-            // visible.
+            // The wait dialog is removed even if adding the image throws.
             try
             {
                 // If choice was made then accept it:-
@@ -712,6 +713,7 @@ namespace PicLocker
             }
             catch (Exception ex)
             {
+                DismissWaitDialog();
             }
         }
 

@@ -54,7 +54,7 @@ namespace PicLocker
 				catch (Exception ex)
 				{
 					AlbumList = new Dictionary<string, Album>();
-					showExportConfirmation = false;
+					continuousFullscreenPhotoMode = false;
 					showExportConfirmation = true;
 					showExportStatus = true;
 					showDeleteConfirmation = true;
@@ -149,7 +149,7 @@ namespace PicLocker
 			{
 				if (AlbumList.ContainsKey(album.Id))
 				{
-					DeleteFolder("\\" + CurrentlyUnlockedAlbum.Id);
+					DeleteFolder("\\" + album.Id);
 					AlbumList.Remove(album.Id);
 					LockAlbum();
 					result = true;
@@ -626,12 +626,13 @@ namespace PicLocker
 						{
 							try
 							{
-								exported = ExportImageToPicutresLibrary(encryptedFile);
+								exported &= ExportImageToPicutresLibrary(encryptedFile);
 							}
 							catch (Exception ex)
 							{
 							}
 						}
+						mediaLIbrary.Dispose();
 						result = exported;
 					}
 				}

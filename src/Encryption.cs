@@ -105,8 +105,6 @@ namespace PicLocker
                 temporary_clear_data = null;
 
                 key = null;
-
-                decrypt = true;
             }
             catch (Exception ex)
             {

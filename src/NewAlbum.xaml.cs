@@ -157,6 +157,7 @@ namespace PicLocker
                             // opening it.
                             if (unlockResult == false)
                             {
+                                proceed = false;
                                 if (NavigationService.CanGoBack)
                                     NavigationService.GoBack();
                                 else
@@ -169,11 +170,10 @@ namespace PicLocker
                             AlbumPasswordTextBox.Focus();
                         }
                     }
-                    catch (Exception) {  }
+                    catch (Exception) { proceed = false; }
                     #endregion
 
-                    // Runs even after the fallback navigation above, because proceed still holds
-                    // AddAlbum's result; it also stays true if an exception skipped the add.
+                    // Opens the album only when it was added and unlocked.
                     if (proceed == true)
                         NavigationService.Navigate(new Uri("/AlbumView.xaml", UriKind.Relative));
                     
@@ -199,6 +199,8 @@ namespace PicLocker
                     NavigationService.GoBack();
                 else
                     NavigationService.Navigate(new Uri("/MyAlbums.xaml", UriKind.Relative));
+                // This page navigates itself, so the phone's own back is cancelled.
+                e.Cancel = true;
             }
             catch (Exception) { }
             #endregion

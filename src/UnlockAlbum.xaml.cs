@@ -111,6 +111,9 @@ namespace PicLocker
                 {
                     NavigationService.Navigate(new System.Uri("/MyAlbums.xaml", UriKind.Relative));
                 }
+
+                // This page navigates itself, so the phone's own back is cancelled.
+                e.Cancel = true;
             }
             catch (Exception ex)
             {

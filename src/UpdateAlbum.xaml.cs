@@ -136,6 +136,7 @@ namespace PicLocker
                                 // If the renamed album cannot be unlocked again, the page returns
                                 // to the album list.
                                 AppSettings.ReturnToMyAlbumsPage = true;
+                                proceed = false;
                                 if (NavigationService.CanGoBack)
                                     NavigationService.GoBack();
                                 else
@@ -150,10 +151,10 @@ namespace PicLocker
                             AlbumNameTextBox.Focus();
                         }
                     }
-                    catch (Exception) {  }
+                    catch (Exception) { proceed = false; }
                     #endregion
 
-                    // Still runs after the return above, since proceed keeps UpdateAlbum's result.
+                    // Leaves only when the rename took and the album was unlocked again.
                     if (proceed == true)
                     {
                         if (NavigationService.CanGoBack)
@@ -191,6 +192,8 @@ namespace PicLocker
                     else
                         NavigationService.Navigate(new Uri("/MyAlbums.xaml", UriKind.Relative));
                 }
+                // This page navigates itself, so the phone's own back is cancelled.
+                e.Cancel = true;
             }
             catch (Exception) { }
             #endregion

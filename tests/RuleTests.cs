@@ -82,6 +82,17 @@ namespace Tests
         }
 
         [Fact]
+        public void DeletingAnAlbumRemovesItsOwnFolderOnly()
+        {
+            NewAlbum("a1", "right");
+            AppSettings.Album other = NewAlbum("a2", "other");
+            Assert.True(AppSettings.UnlockAlbum("a1", "right"));
+            Assert.True(AppSettings.DeleteAlbum(other));
+            Assert.False(Directory.Exists(Store("a2")));
+            Assert.True(Directory.Exists(Store("a1")));
+        }
+
+        [Fact]
         public void PicturesNeedAnUnlockedAlbumAndKeepTheirShape()
         {
             AppSettings.LockAlbum();
