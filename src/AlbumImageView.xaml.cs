@@ -160,7 +160,7 @@ namespace PicLocker
                         int counter = 0;
                         // Each list entry is opened exactly as stored, as a path relative to the
                         // store root.
-                        foreach (string herbert in AppSettings.CurrentlyUnlockedAlbumImageFileList)
+                        foreach (string imageFile in AppSettings.CurrentlyUnlockedAlbumImageFileList)
                         {
                             IsolatedStorageFileStream fs = null;
                             try
@@ -174,7 +174,7 @@ namespace PicLocker
                                 // The stream is closed on success, and by the catch if decoding
                                 // throws.
                                 fs = AppSettings.PiclockerIsolatedStorageFile.OpenFile(
-                                                herbert, FileMode.Open, FileAccess.Read);
+                                                imageFile, FileMode.Open, FileAccess.Read);
                                 // Every entry is decoded as JPEG, whatever its extension.
                                 WriteableBitmap bmp = PictureDecoder.DecodeJpeg(fs);
 

@@ -278,15 +278,15 @@ namespace PicLocker
                                 
                                 // Files are shown in the order GetFileNames returns them; no sort
                                 // is applied.
-                                foreach (string herbert in filelist)
+                                foreach (string imageFile in filelist)
                                 {
                                     // The check is case-insensitive and uses Contains, not
                                     // EndsWith, so any name holding ".jpg", ".jpeg" or ".png"
                                     // anywhere passes. Every match is decoded as JPEG, whatever
                                     // its extension.
-                                    if ((herbert.Trim().ToLower().Contains(".jpg")) ||
-                                        (herbert.Trim().ToLower().Contains(".jpeg")) ||
-                                        (herbert.Trim().ToLower().Contains(".png")))
+                                    if ((imageFile.Trim().ToLower().Contains(".jpg")) ||
+                                        (imageFile.Trim().ToLower().Contains(".jpeg")) ||
+                                        (imageFile.Trim().ToLower().Contains(".png")))
                                     {
                                         // A file that fails to open or decode is skipped by
                                         // itself. It is added neither to the list nor to the grid,
@@ -303,7 +303,7 @@ namespace PicLocker
                                             // The stream is closed on success, and by the catch
                                             // if decoding throws.
                                             fs = AppSettings.PiclockerIsolatedStorageFile.OpenFile(
-                                                @"\unlocked\thumbnails\" + herbert, FileMode.Open, FileAccess.Read);
+                                                @"\unlocked\thumbnails\" + imageFile, FileMode.Open, FileAccess.Read);
                                             // The decode happens before the list Add, so a failed
                                             // decode never leaves a list entry without a
                                             // thumbnail.
@@ -311,7 +311,7 @@ namespace PicLocker
 
 
                                             // Add to existing album image list:-
-                                            AppSettings.CurrentlyUnlockedAlbumImageFileList.Add(herbert);
+                                            AppSettings.CurrentlyUnlockedAlbumImageFileList.Add(imageFile);
                                             
 
                                             // Prepare new image-item (containing Thumbnail):-
