@@ -104,7 +104,7 @@ namespace PicLocker
 			{
 				foreach (var item in AlbumList)
 				{
-					albumList.Add((Album)item.Value);
+					albumList.Add(item.Value);
 				}
 			}
 			catch (Exception ex)
@@ -289,7 +289,7 @@ namespace PicLocker
 			try
 			{
 				Album album = null;
-				album = (Album)AlbumList[albumId];
+				album = AlbumList[albumId];
 				if (album != null && album.Id != "" && album.Name != "" && album.PasswordHash != "")
 				{
 					string passwordHash = "";

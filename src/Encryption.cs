@@ -131,7 +131,7 @@ namespace PicLocker
 
                 if (password.Trim() != "")
                 {
-                    byte[] temporaryHash = (byte[])shaHash.ComputeHash(UnicodeEncoding.Unicode.GetBytes(password + applicationName));
+                    byte[] temporaryHash = shaHash.ComputeHash(UnicodeEncoding.Unicode.GetBytes(password + applicationName));
 
                     hash = UnicodeEncoding.Unicode.GetString(temporaryHash, 0, temporaryHash.Length);
 
