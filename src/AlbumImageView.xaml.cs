@@ -145,7 +145,7 @@ namespace PicLocker
                 // Loop through all image-files stored in album folder.
                 // Decrypt and display them.
                 //-------------------------------------------------------------------
-                if ((AppSettings.PiclockerIsolatedStorageFile.DirectoryExists(@"unlocked")) &&
+                if ((AppSettings.PiclockerIsolatedStorageFile.DirectoryExists(AppSettings.CurrentlyUnlockedAlbumFolder)) &&
                     (AppSettings.CurrentlyUnlockedAlbumImageFileList != null))
                 {
                     // A negative index or an empty list means there is nothing to show.

@@ -91,7 +91,7 @@ namespace PicLocker
             {
                 // Without the "unlocked" folder or a file list there is no usable unlocked album,
                 // so the album is locked and the user goes back to the album list.
-                if (AppSettings.PiclockerIsolatedStorageFile.DirectoryExists("unlocked") == true && AppSettings.CurrentlyUnlockedAlbumImageFileList != null)
+                if (AppSettings.PiclockerIsolatedStorageFile.DirectoryExists(AppSettings.CurrentlyUnlockedAlbumFolder) == true && AppSettings.CurrentlyUnlockedAlbumImageFileList != null)
                 {
                     // An index of -1 or an empty list means there is nothing to show, so the page
                     // leaves to the album view.
@@ -282,8 +282,8 @@ namespace PicLocker
                     AlbumImage.RenderTransformOrigin = new Point(posXOrig, posYOrig);
                     TransformGroup transform = new TransformGroup();
                     ScaleTransform st = new ScaleTransform();
-                    st.ScaleX = 2;
-                    st.ScaleY = 2;
+                    st.ScaleX = AppSettings.MaxZoomInScale;
+                    st.ScaleY = AppSettings.MaxZoomInScale;
                     transform.Children.Add(st);
                     transform.Children.Add(new TranslateTransform());
                     AlbumImage.RenderTransform = transform;

@@ -259,7 +259,7 @@ namespace PicLocker
                     {
                         // Only the existence of the "unlocked" folder is checked; the thumbnails
                         // subfolder is assumed to exist beneath it.
-                        if (AppSettings.PiclockerIsolatedStorageFile.DirectoryExists(@"unlocked"))
+                        if (AppSettings.PiclockerIsolatedStorageFile.DirectoryExists(AppSettings.CurrentlyUnlockedAlbumFolder))
                         {
                             // GetFileNames returns bare file names without folder paths, so the
                             // folder prefix is added again when each file is opened.
@@ -322,10 +322,10 @@ namespace PicLocker
                                             // Equal minimum and maximum sizes pin every thumbnail
                                             // to a 100 by 100 square, so the WrapPanel lays them
                                             // out as an even grid.
-                                            albumImage.MinWidth = 100;
-                                            albumImage.MinHeight = 100;
-                                            albumImage.MaxWidth = 100;
-                                            albumImage.MaxHeight = 100;
+                                            albumImage.MinWidth = AppSettings.ThumbnailImageWidth;
+                                            albumImage.MinHeight = AppSettings.ThumbnailImageHeight;
+                                            albumImage.MaxWidth = AppSettings.ThumbnailImageWidth;
+                                            albumImage.MaxHeight = AppSettings.ThumbnailImageHeight;
                                             // A 7-pixel margin on every side leaves a 14-pixel gap
                                             // between neighbouring thumbnails.
                                             albumImage.Margin = new Thickness(7);

@@ -331,7 +331,7 @@ namespace PicLocker
 											encryptedImageContent = null;
 											if (decrypted)
 											{
-												IsolatedStorageFileStream filestream = PiclockerIsolatedStorageFile.CreateFile("unlocked" + "\\" + AlbumThumbnailsFolder + "\\" + encryptedFile);
+												IsolatedStorageFileStream filestream = PiclockerIsolatedStorageFile.CreateFile(CurrentlyUnlockedAlbumFolder + "\\" + AlbumThumbnailsFolder + "\\" + encryptedFile);
 												filestream.Write(decryptedImageContent, 0, decryptedImageContent.Length);
 												filestream.Close();
 												filestream = null;
