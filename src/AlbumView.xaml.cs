@@ -63,26 +63,26 @@ namespace PicLocker
             {
                 // Both branches differ only in the image path, which is relative to the app
                 // package.
-                ImageSourceConverter converter1;
+                ImageSourceConverter converter;
                 ImageBrush backgroundImage;
-                converter1 = new ImageSourceConverter();
+                converter = new ImageSourceConverter();
                 backgroundImage = new ImageBrush();
-                backgroundImage.ImageSource = (ImageSource)converter1.ConvertFromString("Images\\Background2.png");
+                backgroundImage.ImageSource = (ImageSource)converter.ConvertFromString("Images\\Background2.png");
                 this.LayoutRoot.Background = backgroundImage;
                 // The converter is only needed to turn the path string into an ImageSource, and
                 // the brush keeps that source.
-                converter1 = null;
+                converter = null;
             }
             // Otherwise, use the defalt 'Background.png' image:
             else
             {
-                ImageSourceConverter converter1;
+                ImageSourceConverter converter;
                 ImageBrush backgroundImage;
-                converter1 = new ImageSourceConverter();
+                converter = new ImageSourceConverter();
                 backgroundImage = new ImageBrush();
-                backgroundImage.ImageSource = (ImageSource)converter1.ConvertFromString("Images\\Background.png");
+                backgroundImage.ImageSource = (ImageSource)converter.ConvertFromString("Images\\Background.png");
                 this.LayoutRoot.Background = backgroundImage;
-                converter1 = null;
+                converter = null;
             }
             //-------------------------------------------------------------------
         }
