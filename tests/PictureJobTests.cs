@@ -163,12 +163,12 @@ namespace Tests
             Unlock("Trip", "right");
             Assert.Contains("image #1 133x100", Screen);
 
-            AppSettings.PictureImportCompleted = false;
             PhoneRuntime.Bar("lock");
+            AppSettings.PictureImportCompleted = false;
             Answers.Enqueue(MessageBoxResult.Cancel);
-            Start(Jpeg(640, 480, "shared2.jpg"));
+            Start(Jpeg(480, 640, "shared2.jpg"));
             Unlock("Trip", "right");
-            Assert.DoesNotContain("image #2", Screen);
+            Assert.DoesNotContain("100x133", Screen);
         }
 
         [Fact]
