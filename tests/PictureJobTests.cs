@@ -168,6 +168,7 @@ namespace Tests
             Answers.Enqueue(MessageBoxResult.Cancel);
             Start(Jpeg(480, 640, "shared2.jpg"));
             Unlock("Trip", "right");
+            Assert.DoesNotContain("image #2", Screen);
             Assert.DoesNotContain("100x133", Screen);
         }
 
